@@ -11,7 +11,8 @@ using AppServerClient.ServiceReference;
 
 namespace AppServerStandIn
 {
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
+    // Mono's service side sends a FaultException's own text only with exception details on.
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
     public class StandInService : IAppServerService
     {
         class Provider
