@@ -83,9 +83,10 @@ namespace AppServerClient
         }
 
         /// <summary>
-        /// Communication failures and timeouts both lead to one reconnect and one retry of the
-        /// update. A second failure inside the handler is no longer caught here and reaches the
-        /// caller unwrapped.
+        /// A communication failure leads to one reconnect and one retry of the update. A timeout is
+        /// reported with the fixed inactivity message and not retried, since the server may already
+        /// have applied the delta. A second failure inside the handler is no longer caught here and
+        /// reaches the caller unwrapped.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -126,21 +127,10 @@ namespace AppServerClient
                     return obj;
                 }
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException ex)
             {
-                InicializaServer();
-
-                object obj;
-                obj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (obj == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return obj;
-                }
+                COMException ex2 = new COMException(ex.GetType().FullName + Message);
+                throw ex2;
             }
             catch (Exception ex)
             {
@@ -666,20 +656,11 @@ namespace AppServerClient
 
                 return intRetorno;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException ex)
             {
-                InicializaServer();
-
-                object[] arrayParametros;
-                arrayParametros = (object[])pDataIN;
-                object[] pData_out;
-
-                int intRetorno;
-                intRetorno = com.EjecutarSQL(arrayParametros, out pData_out, out pStError);
-                pDataOUT = pData_out;
-
-
-                return intRetorno;
+                // The statement may already have run on the server, so a timeout is not retried.
+                COMException ex2 = new COMException(ex.GetType().FullName + "  " + Message);
+                throw ex2;
             }
             catch (Exception ex)
             {

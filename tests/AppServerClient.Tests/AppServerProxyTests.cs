@@ -139,15 +139,17 @@ namespace AppServerClient.Tests
             midas.AS_ApplyUpdates("Stock", new byte[] { 7 }, 0, out count, ref owner);
             RestartHost();
             Assert.Equal(new byte[] { 7 }, GetRecords("Stock"));
-            RestartHost();
-            Assert.Equal(0, proxy.EjecutarSQL(new object[] { "select 1" }, out data, out error));
             StandInService.Users["demo"] = "changed";
             RestartHost();
             Assert.Equal("Wrong user or password: demo", Assert.Throws<COMException>(() => GetRecords("Stock")).Message);
         }
 
+        /// <summary>
+        /// The update and the SQL statement may already have run on the server when the call times
+        /// out, so they are not sent again.
+        /// </summary>
         [Fact]
-        public void GenericAndExecuteReportABrokenChannelWithoutReconnecting()
+        public void UpdatesGenericAndExecuteReportABrokenChannelWithoutReconnecting()
         {
             LogIn();
             RestartHost();
@@ -158,6 +160,15 @@ namespace AppServerClient.Tests
             RestartHost();
             object parameters = "1";
             Assert.Equal("System.TimeoutException" + Inactivity, Assert.Throws<COMException>(() => midas.AS_Execute("Stock", "update", ref parameters, ref owner)).Message);
+            proxy.Set_Appserver("localhost", port.ToString());
+            LogIn();
+            RestartHost();
+            Assert.Equal("System.TimeoutException" + Inactivity, Assert.Throws<COMException>(() => midas.AS_ApplyUpdates("Stock", new byte[] { 8 }, 0, out count, ref owner)).Message);
+            proxy.Set_Appserver("localhost", port.ToString());
+            LogIn();
+            Assert.Equal(new byte[] { 7 }, GetRecords("Stock"));
+            RestartHost();
+            Assert.Equal("System.TimeoutException  " + Inactivity, Assert.Throws<COMException>(() => proxy.EjecutarSQL(new object[] { "update" }, out data, out error)).Message);
         }
     }
 }
