@@ -71,7 +71,11 @@ namespace AppServerClient
 
             g_valueA = valueA;
             g_valueB = valueB;
-            // Replaces the channel without closing the old one. Only Dispose closes a channel.
+            // Aborts the channel it replaces, so a reconnect leaves no open channel behind.
+            if (com != null)
+            {
+                ((System.ServiceModel.IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
 
 
