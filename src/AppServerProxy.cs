@@ -53,7 +53,7 @@ namespace AppServerClient
         /// <summary>
         /// Rebuilds the channel and logs in again with the last login data, because the contract
         /// requires a session and a new channel has none. A login result of 1 ends the recovery
-        /// with the server's error text.
+        /// with the login's error text.
         /// </summary>
         private void InicializaServer()
         {
@@ -406,18 +406,17 @@ namespace AppServerClient
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                // A communication failure or a timeout returns 0 with the error text rather than
-                // throwing. InicializaServer treats only 1 as a failed login, so a reconnect whose
-                // login hits a network error goes on to retry the operation.
+                // A communication failure or a timeout returns 1, a failed login, with the error text
+                // rather than throwing, so InicializaServer ends a reconnect whose login fails here.
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (System.TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
