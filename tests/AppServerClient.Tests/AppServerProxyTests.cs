@@ -47,6 +47,15 @@ namespace AppServerClient.Tests
         }
 
         /// <summary>
+        /// A new channel with a new login, as a caller does after a reported failure.
+        /// </summary>
+        void Reconnect()
+        {
+            proxy.Set_Appserver("localhost", port.ToString());
+            LogIn();
+        }
+
+        /// <summary>
         /// A new host on the same port leaves the proxy's channel broken; Mono reports the next call
         /// on it as a TimeoutException.
         /// </summary>
@@ -154,18 +163,15 @@ namespace AppServerClient.Tests
             LogIn();
             RestartHost();
             Assert.Equal("System.TimeoutException" + Inactivity, Assert.Throws<COMException>(() => proxy.Generic(new object[] { "a" }, out data)).Message);
-            proxy.Set_Appserver("localhost", port.ToString());
-            LogIn();
+            Reconnect();
             midas.AS_ApplyUpdates("Stock", new byte[] { 7 }, 0, out count, ref owner);
             RestartHost();
             object parameters = "1";
             Assert.Equal("System.TimeoutException" + Inactivity, Assert.Throws<COMException>(() => midas.AS_Execute("Stock", "update", ref parameters, ref owner)).Message);
-            proxy.Set_Appserver("localhost", port.ToString());
-            LogIn();
+            Reconnect();
             RestartHost();
             Assert.Equal("System.TimeoutException" + Inactivity, Assert.Throws<COMException>(() => midas.AS_ApplyUpdates("Stock", new byte[] { 8 }, 0, out count, ref owner)).Message);
-            proxy.Set_Appserver("localhost", port.ToString());
-            LogIn();
+            Reconnect();
             Assert.Equal(new byte[] { 7 }, GetRecords("Stock"));
             RestartHost();
             Assert.Equal("System.TimeoutException  " + Inactivity, Assert.Throws<COMException>(() => proxy.EjecutarSQL(new object[] { "update" }, out data, out error)).Message);
