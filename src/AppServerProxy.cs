@@ -20,7 +20,7 @@ namespace AppServerClient
         /// Holds the channel that Set_Appserver creates; every operation goes through it, so
         /// Set_Appserver must run before any other call or the first call fails on a null channel.
         /// </summary>
-        IAppServerService com;
+        IAppServerService service;
         /// <summary>
         /// Login input kept by ProgramLogin so that InicializaServer can replay the same login
         /// after it rebuilds the channel.
@@ -72,11 +72,11 @@ namespace AppServerClient
             g_valueA = valueA;
             g_valueB = valueB;
             // Aborts the channel it replaces, so a reconnect leaves no open channel behind.
-            if (com != null)
+            if (service != null)
             {
-                ((System.ServiceModel.IClientChannel)com).Abort();
+                ((System.ServiceModel.IClientChannel)service).Abort();
             }
-            com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
+            service = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
 
 
 
@@ -97,7 +97,7 @@ namespace AppServerClient
             try
             {
                 object obj;
-                obj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                obj = service.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
 
                 // A null result goes back as DBNull, so COM callers get a Null variant rather than
                 // an empty one.
@@ -120,7 +120,7 @@ namespace AppServerClient
                 InicializaServer();
 
                 object obj;
-                obj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                obj = service.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
 
                 if (obj == null)
                 {
@@ -178,7 +178,7 @@ namespace AppServerClient
             try
             {
                 object objRetono;
-                objRetono = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ParametrosReales, ref OwnerData);
+                objRetono = service.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ParametrosReales, ref OwnerData);
                 // Params is always reset to "" after a successful call, so the caller never sees
                 // the server's ref array come back through this argument.
                 Params = "";
@@ -194,7 +194,7 @@ namespace AppServerClient
                 InicializaServer();
 
                 object objRetono;
-                objRetono = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ParametrosReales, ref OwnerData);
+                objRetono = service.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ParametrosReales, ref OwnerData);
 
                 Params = "";
 
@@ -205,7 +205,7 @@ namespace AppServerClient
                 InicializaServer();
 
                 object objRetono;
-                objRetono = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ParametrosReales, ref OwnerData);
+                objRetono = service.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ParametrosReales, ref OwnerData);
                 Params = "";
                 return (objRetono);
             }
@@ -234,7 +234,7 @@ namespace AppServerClient
             }
             try
             {
-                return com.AS_DataRequest(ProviderName, DataReal);
+                return service.AS_DataRequest(ProviderName, DataReal);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -247,7 +247,7 @@ namespace AppServerClient
 
                 // Only communication failures reconnect here; a timeout is reported to the caller
                 // with the fixed inactivity message.
-                return com.AS_DataRequest(ProviderName, DataReal);
+                return service.AS_DataRequest(ProviderName, DataReal);
             }
             catch (System.TimeoutException ex)
             {
@@ -265,7 +265,7 @@ namespace AppServerClient
         {
             try
             {
-                return com.AS_GetProviderNames();
+                return service.AS_GetProviderNames();
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -276,7 +276,7 @@ namespace AppServerClient
             {
                 InicializaServer();
 
-                return com.AS_GetProviderNames();
+                return service.AS_GetProviderNames();
             }
             catch (System.TimeoutException ex)
             {
@@ -294,7 +294,7 @@ namespace AppServerClient
         {
             try
             {
-                return com.AS_GetParams(ProviderName, ref OwnerData);
+                return service.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -305,7 +305,7 @@ namespace AppServerClient
             {
                 InicializaServer();
 
-                return com.AS_GetParams(ProviderName, ref OwnerData);
+                return service.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (System.TimeoutException ex)
             {
@@ -323,7 +323,7 @@ namespace AppServerClient
         {
             try
             {
-                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return service.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -334,7 +334,7 @@ namespace AppServerClient
             {
                 InicializaServer();
 
-                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return service.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (System.TimeoutException ex)
             {
@@ -356,7 +356,7 @@ namespace AppServerClient
         {
             try
             {
-                com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
+                service.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -395,7 +395,7 @@ namespace AppServerClient
                 object[] pData_out;
                 int intRetorno;
 
-                intRetorno = com.ProgramLogin(arrayParametros, out pData_out, out p_txtError);
+                intRetorno = service.ProgramLogin(arrayParametros, out pData_out, out p_txtError);
                 p_data_out = pData_out;
                 return intRetorno;
             }
@@ -444,7 +444,7 @@ namespace AppServerClient
             try
             {
                 object[] DataOUT_FIN;
-                int Retorno = com.Generic(DataIN2, out DataOUT_FIN);
+                int Retorno = service.Generic(DataIN2, out DataOUT_FIN);
 
                 pDataOUT = DataOUT_FIN;
                 return Retorno;
@@ -475,7 +475,7 @@ namespace AppServerClient
         {
             try
             {
-                return com.BuscarFechaServidor();
+                return service.BuscarFechaServidor();
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -503,7 +503,7 @@ namespace AppServerClient
         {
             try
             {
-                com.ActualizarSalidas(pStCodProg);
+                service.ActualizarSalidas(pStCodProg);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -536,7 +536,7 @@ namespace AppServerClient
                 ArregloPrograma = (object[])pArrPrograma;
 
                 object[] pData_out;
-                com.BuscarPathProgramaArreglo(ArregloPrograma, pStParams, pStTipUsua, pStCodUsua, out pData_out);
+                service.BuscarPathProgramaArreglo(ArregloPrograma, pStParams, pStTipUsua, pStCodUsua, out pData_out);
                 pDataOUT = pData_out;
             }
             catch (System.ServiceModel.FaultException ex)
@@ -569,7 +569,7 @@ namespace AppServerClient
                 arrayParametros = (object[])pDataIN;
                 int intRetorno;
 
-                intRetorno = com.GenerarRMT(arrayParametros);
+                intRetorno = service.GenerarRMT(arrayParametros);
                 return intRetorno;
             }
             catch (System.ServiceModel.FaultException ex)
@@ -600,7 +600,7 @@ namespace AppServerClient
             {
                 object[] arrayParametros;
                 arrayParametros = (object[])pDataIN;
-                com.AsignaEmpresa(arrayParametros);
+                service.AsignaEmpresa(arrayParametros);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -633,7 +633,7 @@ namespace AppServerClient
                 object[] pData_out;
 
                 int intRetorno;
-                intRetorno = com.EjecutarSQL(arrayParametros, out pData_out, out pStError);
+                intRetorno = service.EjecutarSQL(arrayParametros, out pData_out, out pStError);
                 pDataOUT = pData_out;
 
 
@@ -654,7 +654,7 @@ namespace AppServerClient
                 object[] pData_out;
 
                 int intRetorno;
-                intRetorno = com.EjecutarSQL(arrayParametros, out pData_out, out pStError);
+                intRetorno = service.EjecutarSQL(arrayParametros, out pData_out, out pStError);
                 pDataOUT = pData_out;
 
                 return intRetorno;
@@ -678,9 +678,9 @@ namespace AppServerClient
         /// </summary>
         public void Dispose()
         {
-            if (com != null)
+            if (service != null)
             {
-                System.ServiceModel.IClientChannel channel = (System.ServiceModel.IClientChannel)com;
+                System.ServiceModel.IClientChannel channel = (System.ServiceModel.IClientChannel)service;
                 if (channel.State == System.ServiceModel.CommunicationState.Faulted)
                 {
                     channel.Abort();
