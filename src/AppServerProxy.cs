@@ -177,12 +177,12 @@ namespace AppServerClient
 
             try
             {
-                object objRetono;
-                objRetono = service.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ParametrosReales, ref OwnerData);
+                object objRetorno;
+                objRetorno = service.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ParametrosReales, ref OwnerData);
                 // Params is always reset to "" after a successful call, so the caller never sees
                 // the server's ref array come back through this argument.
                 Params = "";
-                return (objRetono);
+                return (objRetorno);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -193,21 +193,21 @@ namespace AppServerClient
             {
                 InicializaServer();
 
-                object objRetono;
-                objRetono = service.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ParametrosReales, ref OwnerData);
+                object objRetorno;
+                objRetorno = service.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ParametrosReales, ref OwnerData);
 
                 Params = "";
 
-                return (objRetono);
+                return (objRetorno);
             }
             catch (System.TimeoutException)
             {
                 InicializaServer();
 
-                object objRetono;
-                objRetono = service.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ParametrosReales, ref OwnerData);
+                object objRetorno;
+                objRetorno = service.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ParametrosReales, ref OwnerData);
                 Params = "";
-                return (objRetono);
+                return (objRetorno);
             }
             catch (Exception ex)
             {
